@@ -97,8 +97,7 @@ namespace OdinsSaga
         {
             if (Chronicle.History.Count == 0) return;
             int next = _past < 0 ? 0 : (_past + 1) % Chronicle.History.Count;
-            var record = Chronicle.History[next];
-            Show(record.Title, SagaWriter.Body(record, false));
+            ShowSaga(Chronicle.History[next]);
             _past = next;
         }
 
