@@ -118,7 +118,7 @@ public class GameRunner
             Frame();
         }
         for (int i = 0; i < 6; i++) Frame();
-        if (player.m_aboard != null) Destroy(player.m_aboard.gameObject);
+        if (player.m_aboard != null) UnityEngine.Object.Destroy(player.m_aboard.gameObject);
         player.m_aboard = null;
         player.m_riding = player.m_swimming = false;
         player.m_onGround = true;
@@ -129,8 +129,6 @@ public class GameRunner
         var p = player.transform.position;
         player.transform.position = new Vector3(p.x + metres, p.y, p.z);
     }
-
-    private static void Destroy(UnityEngine.Object obj) => UnityEngine.Object.Destroy(obj);
 
     // One frame; then what the panel draws is printed if its text changed, and a line when it
     // starts or stops fading.

@@ -90,11 +90,7 @@ public class PlayerProfile
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
-    public void IncrementStat(PlayerStatType stat, float amount = 1f)
-    {
-        m_playerStats.TryGetValue(stat, out float n);
-        m_playerStats[stat] = n + amount;
-    }
+    public void IncrementStat(PlayerStatType stat, float amount = 1f) => Count(m_playerStats, stat, amount);
 
     [MethodImpl(MethodImplOptions.NoInlining)]
     public void IncrementStatItemPickup(string name, float amount) => Count(m_itemPickupStats, name, amount);
@@ -108,7 +104,7 @@ public class PlayerProfile
     [MethodImpl(MethodImplOptions.NoInlining)]
     public void IncrementStatBuildPiecePlaced(string name, float amount) => Count(m_buildPieceStats, name, amount);
 
-    private static void Count(Dictionary<string, float> stats, string name, float amount)
+    private static void Count<TKey>(Dictionary<TKey, float> stats, TKey name, float amount)
     {
         stats.TryGetValue(name, out float n);
         stats[name] = n + amount;
