@@ -614,7 +614,7 @@ namespace OdinsSaga
 
         // ── Template values ───────────────────────────────────────────────
 
-        private static Dictionary<string, string> Vars(double n = 0, string name = null, double hp = 0, double km = -1,
+        private static Dictionary<string, string> Vars(double n = 0, string name = null, double hp = -1, double km = -1,
             Dictionary<string, string> extra = null)
         {
             // Every value goes through V, so the number slots carry the colour tag. {name}, {a}
@@ -628,7 +628,7 @@ namespace OdinsSaga
                 d["a"] = Article(name) + " " + name;
                 d["A"] = Cap(d["a"]);
             }
-            if (hp > 0) d["hp"] = V(hp);
+            if (hp >= 0) d["hp"] = V(hp);
             if (km >= 0) d["km"] = V(Km(km));
             if (extra != null)
                 foreach (var kv in extra) d[kv.Key] = V(kv.Value);
