@@ -14,7 +14,7 @@ namespace OdinsSaga
     {
         // Numbers are the whole point of this saga, so they alone carry the colour.
         // Everything else keeps the game's own text colour.
-        private const string Value = "orange";
+        private const string ValueColor = "orange";
 
         // The authorial voice: a faded slate. One shade for flavour (italic beneath a fact),
         // one for small notes.
@@ -136,10 +136,10 @@ namespace OdinsSaga
                 remarks,
                 Vars(n, name: topName));
 
-            double total2 = today.Total("kill");
-            if (ranked.Count >= 4 && total2 >= 10)
+            double totalKills = today.Total("kill");
+            if (ranked.Count >= 4 && totalKills >= 10)
                 Add(c, 20 + ranked.Count * 2, 1, "kill", topName, Pick(OdinText.KillKindsFact), OdinText.KillKinds,
-                    Vars(total2, extra: new Dictionary<string, string> { ["kinds"] = ranked.Count.ToString() }));
+                    Vars(totalKills, extra: new Dictionary<string, string> { ["kinds"] = ranked.Count.ToString() }));
         }
 
         private static void Deaths(DeedBook today, DeedBook life, List<Candidate> c)
@@ -165,7 +165,7 @@ namespace OdinsSaga
             extra["a"] = deathCause;
             extra["A"] = Cap(deathCause);
 
-            // Deaths to fatigue read differently from the rest.
+            // Deaths to a weak creature read differently from the rest.
             bool weak = today.Get("deathweak", cause) > 0;
             // The cause key is used as a title theme only when titles exist for it. Otherwise the
             // generic death titles are used.
@@ -198,9 +198,9 @@ namespace OdinsSaga
             if (today.Has("lowkill", ""))
             {
                 double hp = today.Get("lowkill", "");
-                today.Notes.TryGetValue("lowkill", out var notePayload);
-                // A missing note leaves notePayload null, and L turns that into "something".
-                string name = L(notePayload);
+                today.Notes.TryGetValue("lowkill", out var note);
+                // A missing note leaves note null, and L turns that into "something".
+                string name = L(note);
                 Add(c, hp <= 10 ? 68 : 46, 3, "lowkill", name, Pick(OdinText.LowKillFact), OdinText.LowKill,
                     Vars(0, name: name, hp: hp));
             }
@@ -210,8 +210,8 @@ namespace OdinsSaga
             if (today.Has("close", "") && today.Get("close", "") <= 25)
             {
                 double lowest = today.Get("close", "");
-                today.Notes.TryGetValue("close", out var notePayload);
-                string what = Cause(notePayload);
+                today.Notes.TryGetValue("close", out var note);
+                string what = Cause(note);
                 var extra = Vars(0, hp: lowest);
                 extra["cause"] = what;
                 Add(c, lowest <= 5 ? 60 : lowest <= 12 ? 45 : 30, 3, "close", null,
@@ -570,39 +570,39 @@ namespace OdinsSaga
         // The chat version: plain text only, so nothing looks out of place there.
         internal static List<string> ChatLines(SagaRecord s)
         {
-            var out2 = new List<string>();
-            out2.Add(s.Day > 0 ? string.Format("~ {0}, day {1} ~", s.Title, s.Day) : "~ " + s.Title + " ~");
+            var lines = new List<string>();
+            lines.Add(s.Day > 0 ? string.Format("~ {0}, day {1} ~", s.Title, s.Day) : "~ " + s.Title + " ~");
             foreach (var line in s.Lines)
-                out2.Add(Plain(Plugin.ShowFlavor.Value && !string.IsNullOrEmpty(line.Remark) ? line.Fact + " " + line.Remark : line.Fact));
-            return out2;
+                lines.Add(Plain(Plugin.ShowFlavor.Value && !string.IsNullOrEmpty(line.Remark) ? line.Fact + " " + line.Remark : line.Fact));
+            return lines;
         }
 
         internal static List<string> DeedsChatLines(DeedBook life, string who)
         {
-            var out2 = new List<string>();
-            out2.Add("~ The Deeds of " + who + " ~");
+            var lines = new List<string>();
+            lines.Add("~ The Deeds of " + who + " ~");
 
             var kills = life.Ranked("kill");
             if (kills.Count > 0)
-                out2.Add("Slain: " + Num(life.Total("kill")) + ", most of them " + Plural(L(kills[0].Key)) + " (" + Num(kills[0].Value) + ").");
+                lines.Add("Slain: " + Num(life.Total("kill")) + ", most of them " + Plural(L(kills[0].Key)) + " (" + Num(kills[0].Value) + ").");
 
             var bosses = life.Ranked("boss");
             if (bosses.Count > 0)
-                out2.Add("Bosses felled: " + Plain(TopList(bosses, 8, raw: true)) + ".");
+                lines.Add("Bosses felled: " + Plain(TopList(bosses, 8, raw: true)) + ".");
 
             if (life.Total("death") > 0)
-                out2.Add("Died " + Num(life.Total("death")) + " times, most to " + Plain(Cause(life.Ranked("death")[0].Key)) + ".");
+                lines.Add("Died " + Num(life.Total("death")) + " times, most to " + Plain(Cause(life.Ranked("death")[0].Key)) + ".");
 
             if (life.Has("close", ""))
-                out2.Add("Closest call: " + Num(life.Get("close", "")) + " HP.");
+                lines.Add("Closest call: " + Num(life.Get("close", "")) + " HP.");
 
             if (life.Get("walk", "") >= 1000)
-                out2.Add("Walked " + Km(life.Get("walk", "")) + ", sailed " + Km(life.Get("sail", "")) + ".");
+                lines.Add("Walked " + Km(life.Get("walk", "")) + ", sailed " + Km(life.Get("sail", "")) + ".");
 
             if (life.Get("trees", "") > 0 || life.Total("build") > 0)
-                out2.Add("Felled " + Num(life.Get("trees", "")) + " trees and built " + Num(life.Total("build")) + " pieces.");
+                lines.Add("Felled " + Num(life.Get("trees", "")) + " trees and built " + Num(life.Total("build")) + " pieces.");
 
-            return out2;
+            return lines;
         }
 
         internal static string Plain(string s)
@@ -643,7 +643,7 @@ namespace OdinsSaga
         /// </summary>
         private static string V(string s)
         {
-            return "<color=" + Value + ">" + s + "</color>";
+            return "<color=" + ValueColor + ">" + s + "</color>";
         }
 
         private static string Num(double n)
