@@ -2,13 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Text;
-using HarmonyLib;
-using UnityEngine;
-using Object = UnityEngine.Object;
 
 namespace OdinsSaga;
 
-/// <summary>ONE character's record - today's deed book, the book of the whole
+/// <summary>One character's record - today's deed book, the book of the whole
 /// life, and the sagas already written, carried inside the character so each
 /// character wears his own. Lives in <c>Player.m_customData</c>, which the game
 /// stores with the character itself, and a save on another character never
@@ -150,7 +147,7 @@ internal static class Chronicle
             // The newest chapter goes in at index 0, so Trim drops the oldest from the end.
             History.Insert(0, rec);
             Trim();
-            Life.Add("sagas", "", 1);   // the LIFE's shelf keeps the count from the first chapter
+            Life.Add("sagas", "", 1);   // the life book keeps the count from the first chapter
         }
         // Today is emptied even when nothing was written, so every call starts a new day.
         Today.Clear();
@@ -185,8 +182,8 @@ internal static class Chronicle
         Trim();
         foreach (SagaRecord rec in History)
         {
-            sb.Append("H|").Append(rec.Day).Append('|').Append(Esc(rec.Title)).Append('|').Append(Esc(rec.Reason)).Append('|').Append(Esc(rec.Closing)).Append('\n');
-            foreach (SagaLine l in rec.Lines) sb.Append("HL|").Append(Esc(l.Fact)).Append('|').Append(Esc(l.Remark)).Append('\n');
+            sb.Append("H|").Append(rec.Day).Append('|').Append(Escape(rec.Title)).Append('|').Append(Escape(rec.Reason)).Append('|').Append(Escape(rec.Closing)).Append('\n');
+            foreach (SagaLine l in rec.Lines) sb.Append("HL|").Append(Escape(l.Fact)).Append('|').Append(Escape(l.Remark)).Append('\n');
         }
         return sb.ToString();
     }
@@ -195,9 +192,9 @@ internal static class Chronicle
     {
         foreach (KeyValuePair<string, Dictionary<string, double>> kv in book.Counters)
             foreach (KeyValuePair<string, double> e in kv.Value)
-                sb.Append(tag).Append('|').Append(Esc(kv.Key)).Append('|').Append(Esc(e.Key)).Append('|').Append(e.Value.ToString("R", CultureInfo.InvariantCulture)).Append('\n');
+                sb.Append(tag).Append('|').Append(Escape(kv.Key)).Append('|').Append(Escape(e.Key)).Append('|').Append(e.Value.ToString("R", CultureInfo.InvariantCulture)).Append('\n');
         foreach (KeyValuePair<string, string> kv in book.Notes)
-            sb.Append(tag).Append("N|").Append(Esc(kv.Key)).Append('|').Append(Esc(kv.Value)).Append('\n');
+            sb.Append(tag).Append("N|").Append(Escape(kv.Key)).Append('|').Append(Escape(kv.Value)).Append('\n');
     }
 
     /// <summary>
@@ -216,11 +213,11 @@ internal static class Chronicle
             {
                 case "T": if (f.Length == 4) ReadValue(Today, f); break;
                 case "L": if (f.Length == 4) ReadValue(Life, f); break;
-                case "TN": if (f.Length == 3) Today.Notes[Un(f[1])] = Un(f[2]); break;
-                case "LN": if (f.Length == 3) Life.Notes[Un(f[1])] = Un(f[2]); break;
+                case "TN": if (f.Length == 3) Today.Notes[Unescape(f[1])] = Unescape(f[2]); break;
+                case "LN": if (f.Length == 3) Life.Notes[Unescape(f[1])] = Unescape(f[2]); break;
                 case "H":
                     if (f.Length != 5) break;
-                    cur = new SagaRecord { Title = Un(f[2]), Reason = Un(f[3]), Closing = Un(f[4]) };
+                    cur = new SagaRecord { Title = Unescape(f[2]), Reason = Unescape(f[3]), Closing = Unescape(f[4]) };
                     // If the day fails to parse, TryParse leaves Day at 0 and the chapter is still
                     // kept.
                     int.TryParse(f[1], NumberStyles.Integer, CultureInfo.InvariantCulture, out cur.Day);
@@ -229,19 +226,19 @@ internal static class Chronicle
                     History.Add(cur); break;
                 // A chapter line belongs to the last "H" read before it. Lines that come before
                 // any chapter have no owner and are dropped.
-                case "HL": if (f.Length == 3 && cur != null) cur.Lines.Add(new SagaLine { Fact = Un(f[1]), Remark = Un(f[2]) }); break;
+                case "HL": if (f.Length == 3 && cur != null) cur.Lines.Add(new SagaLine { Fact = Unescape(f[1]), Remark = Unescape(f[2]) }); break;
             }
         }
     }
 
     private static void ReadValue(DeedBook book, string[] f)
     {
-        if (double.TryParse(f[3], NumberStyles.Float, CultureInfo.InvariantCulture, out double n)) book.Set(Un(f[1]), Un(f[2]), n);
+        if (double.TryParse(f[3], NumberStyles.Float, CultureInfo.InvariantCulture, out double n)) book.Set(Unescape(f[1]), Unescape(f[2]), n);
     }
 
     /// <summary>A name goes on the line with the bars the file is already split on,
     /// so the bars are kept off it.</summary>
-    private static string Esc(string s) => Uri.EscapeDataString(s ?? "");
-    private static string Un(string s) => Uri.UnescapeDataString(s);
+    private static string Escape(string s) => Uri.EscapeDataString(s ?? "");
+    private static string Unescape(string s) => Uri.UnescapeDataString(s);
 
 }
