@@ -16,7 +16,7 @@ namespace OdinsSaga
     {
         public const string Guid = "talvira.valheim.odinssaga";
         public const string Name = "Odin's Saga";
-        public const string Version = "0.1.4";
+        public const string Version = BuildInfo.Version;
         internal static ManualLogSource Log;
 
         // Two keys: the first opens your lifetime Deeds page, the second reads your past sagas
