@@ -12,7 +12,7 @@ namespace OdinsSaga.Tests
         private static readonly string ConfigPath = $"BepInEx/config/{Plugin.Guid}.cfg";
 
         [Fact]
-        public void Job01_LoadWritesTheConfigAndReadsAChangeBack()
+        public void LoadWritesTheConfigAndReadsAChangeBack()
         {
             Assert.Contains("[Info   :Odin's Saga] Odin's Saga 0.1.4 loaded. Huginn and Muninn are taking notes.", Output);
             string config = File.ReadAllText(ConfigPath);
@@ -28,7 +28,7 @@ namespace OdinsSaga.Tests
         }
 
         [Fact]
-        public void Job02_StatsOfTheLocalProfileAreRecorded()
+        public void StatsOfTheLocalProfileAreRecorded()
         {
             Spawn("Ragnar");
             Run("stat Tree 3", "stat CropsHarvested 2", "stat BerriesHarvested", "stat EnemyKills", "stat Jumps 0",
@@ -48,7 +48,7 @@ namespace OdinsSaga.Tests
         }
 
         [Fact]
-        public void Job03_KillsBossesAndAKillAtLowHealth()
+        public void KillsBossesAndAKillAtLowHealth()
         {
             Spawn("Ragnar");
             Run("kill $enemy_boar", "hit 74 Fall", "kill $enemy_boar", "kill $enemy_jotunn 1");
@@ -62,7 +62,7 @@ namespace OdinsSaga.Tests
         }
 
         [Fact]
-        public void Job04_DeathsWithTheirCauseAndCloseCalls()
+        public void DeathsWithTheirCauseAndCloseCalls()
         {
             Spawn("Ragnar");
             Run("hit 90 $enemy_troll 1200");
@@ -79,7 +79,7 @@ namespace OdinsSaga.Tests
         }
 
         [Fact]
-        public void Job05_SkillLevelsAndNewBiomes()
+        public void SkillLevelsAndNewBiomes()
         {
             Spawn("Ragnar");
             Run("skill Swords 20", "skill Swords 21.5", "skill None 30", "biome Meadows", "biome Meadows", "biome Swamp");
@@ -90,7 +90,7 @@ namespace OdinsSaga.Tests
         }
 
         [Fact]
-        public void Job06_TravelByEachWayButNotATeleport()
+        public void TravelByEachWayButNotATeleport()
         {
             Spawn("Ragnar");
             Run("walk 100", "teleport 500", "wait 1", "sail 300", "swim 50", "ride 80");
@@ -101,7 +101,7 @@ namespace OdinsSaga.Tests
         }
 
         [Fact]
-        public void Job07_WakingInABedShowsTheSagaThreeSecondsLater()
+        public void WakingInABedShowsTheSagaThreeSecondsLater()
         {
             Spawn("Ragnar");
             Run("stat Tree 12", "sleep", "wait 2.7");
@@ -124,7 +124,7 @@ namespace OdinsSaga.Tests
         }
 
         [Fact]
-        public void Job08_FarewellHoldsTheDoorUntilAKeyThenLogsOut()
+        public void FarewellHoldsTheDoorUntilAKeyThenLogsOut()
         {
             Plugin.ShowSeconds.Value = 3f;
             Plugin.LogoutSeconds.Value = 60f;
@@ -153,7 +153,7 @@ namespace OdinsSaga.Tests
         }
 
         [Fact]
-        public void Job08_TheDoorIsHeldNoLongerThanLogoutSeconds()
+        public void TheDoorIsHeldNoLongerThanLogoutSeconds()
         {
             Spawn("Ragnar");
             Run("stat Tree 12", "logout", "wait 11.5");
@@ -163,7 +163,7 @@ namespace OdinsSaga.Tests
         }
 
         [Fact]
-        public void Job09_TheDeedsKeyOpensClosesAndBringsBack()
+        public void TheDeedsKeyOpensClosesAndBringsBack()
         {
             Spawn("Ragnar");
             Run("stat Tree 3", "key J", "wait 0.5");
@@ -180,7 +180,7 @@ namespace OdinsSaga.Tests
         }
 
         [Fact]
-        public void Job10_PastSagasGoBackOneAPressAndStartAgain()
+        public void PastSagasGoBackOneAPressAndStartAgain()
         {
             Spawn("Ragnar");
             Run("key LeftShift+J");
@@ -194,7 +194,7 @@ namespace OdinsSaga.Tests
         }
 
         [Fact]
-        public void Job11_SagaSharesTheNthLatestInChat()
+        public void SagaSharesTheNthLatestInChat()
         {
             Spawn("Ragnar");
             Run("/saga");
@@ -218,7 +218,7 @@ namespace OdinsSaga.Tests
         }
 
         [Fact]
-        public void Job12_SagasListsThePastSagasInTheConsole()
+        public void SagasListsThePastSagasInTheConsole()
         {
             Spawn("Ragnar");
             Day(); Day();
@@ -229,7 +229,7 @@ namespace OdinsSaga.Tests
         }
 
         [Fact]
-        public void Job13_DeedsBragsTheLifetimeDeedsInChat()
+        public void DeedsBragsTheLifetimeDeedsInChat()
         {
             Spawn("Ragnar");
             Run("stat Tree 3", "kill $enemy_boar", "/deeds", "wait 3");
@@ -239,7 +239,7 @@ namespace OdinsSaga.Tests
         }
 
         [Fact]
-        public void Job14_EachCharacterKeepsItsOwnRecordInItsFile()
+        public void EachCharacterKeepsItsOwnRecordInItsFile()
         {
             long ragnar = Spawn("Ragnar");
             Run("kill $enemy_a|b", "stat Tree 3");
@@ -270,7 +270,7 @@ namespace OdinsSaga.Tests
         }
 
         [Fact]
-        public void Job16_UnloadRemovesThePatchesAndThePanel()
+        public void UnloadRemovesThePatchesAndThePanel()
         {
             Spawn("Ragnar");
             Assert.True(Harmony.HasAnyPatches(Plugin.Guid));
